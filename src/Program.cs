@@ -83,7 +83,7 @@ namespace MiriVan
                     // Example: "C:\lib\12345_SFX01.wav" with title "Door Slam" becomes
                     // "C:\lib\Door Slam_12345_SFX01.wav". The title is used as it stands, so
                     // characters that are invalid in a file name make the move throw.
-                    string newFileName = Path.GetDirectoryName(fileList[i]) + "\\" + fileNames[oldFileName] + "_" + oldFileName + Path.GetExtension(fileList[i]);
+                    string newFileName = Path.GetDirectoryName(fileList[i]) + Path.DirectorySeparatorChar + fileNames[oldFileName] + "_" + oldFileName + Path.GetExtension(fileList[i]);
                     try
                     {
                         // File.Move throws if the target already exists. That failure is counted
