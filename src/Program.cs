@@ -69,7 +69,7 @@ namespace MiriVan
             int failureCount = 0;
             Console.Write("Getting files...");
             // The pattern needs exactly five characters before "_SFX", so a renamed file (title +
-            // "_" + code) only matches again if its title is five characters long. Even then its
+            // "_" + code) can still match, say with a title like "Abcde_SFX". Even then its
             // stem is no longer a key in the map, so a second run skips it.
             string[] fileList = Directory.GetFiles(args[1], "?????_SFX*", SearchOption.AllDirectories);
             Console.WriteLine("DONE! (Got {0} files.)\r\nRenaming files...", fileList.Length);
